@@ -119,7 +119,7 @@ namespace Clients.Ixtano.Extensions
             var stopwatch = Stopwatch.StartNew();
             try
             {
-                return response = RestClientSyncExtensions.Execute(client, request);
+                return response = RestClientSyncExtensions.Execute(client, request, request.Method);
             }
             catch (Exception ex)
             {
