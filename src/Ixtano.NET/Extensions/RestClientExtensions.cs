@@ -96,9 +96,7 @@ namespace Clients.Ixtano.Extensions
             }
             catch (Exception ex)
             {
-                var restResponse = new RestResponse<T>() { ErrorException = ex, ErrorMessage = ex.Message };
-                response = restResponse;
-                return restResponse;
+                return response = new RestResponse<T>() { ErrorException = ex, ErrorMessage = ex.Message };
             }
             finally
             {
@@ -123,9 +121,7 @@ namespace Clients.Ixtano.Extensions
             }
             catch (Exception ex)
             {
-                var restResponse = new RestResponse() { ErrorException = ex, ErrorMessage = ex.Message };
-                response = restResponse;
-                return restResponse;
+                return response = new RestResponse() { ErrorException = ex, ErrorMessage = ex.Message };
             }
             finally
             {
