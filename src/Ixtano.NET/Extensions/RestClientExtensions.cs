@@ -17,7 +17,7 @@ namespace Clients.Ixtano.Extensions
             try
             {
                 var urlQueryParams = request.Parameters?.Where(i => i.Type == ParameterType.GetOrPost).ToDictionary(item => item.Name, item => item.Value);
-                var bodyParams = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader).ToDictionary(item => item.Name, item => (object)"***");
+                var headers = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader).ToDictionary(item => item.Name, item => (object)"***");
                 var body = request.Parameters?.Where(i => i.Type == ParameterType.RequestBody).ToDictionary(item => item.Name, item => item.Value)
                     .FirstOrDefault().Value;
 
@@ -25,7 +25,7 @@ namespace Clients.Ixtano.Extensions
                 {
                     Resource = request.Resource,
                     Urlqueryparams = urlQueryParams,
-                    Bodyparams = bodyParams,
+                    Bodyparams = headers,
                     Body = body,
                 };
 
